@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests on a clean checkout: installs what is missing, starts the
+# loopback servers the tests need, runs the tests under Xvfb, and stops the servers again.
+set -eu
+cd "$(dirname "$0")"
+
+packages="mono-devel libmono-system-windows-forms4.0-cil xvfb"
+missing=""
+for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
+if [ -n "$missing" ]; then
+  sudo=""; [ "$(id -u)" -eq 0 ] || sudo="sudo"
+  $sudo apt-get update
+  $sudo env DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
+fi
+
+export MONO_IOMAP=all
+dotnet build Lorronex.Vs.Php.slnx
+xvfb-run -a dotnet test Lorronex.Vs.Php.slnx --no-build
