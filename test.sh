@@ -14,5 +14,7 @@ if [ -n "$missing" ]; then
 fi
 
 export MONO_IOMAP=all
+# The tests write into the registry that Mono keeps in files: a folder of their own, not the machine's.
+export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)}"
 dotnet build Lorronex.Vs.Php.slnx
 xvfb-run -a dotnet test Lorronex.Vs.Php.slnx --no-build

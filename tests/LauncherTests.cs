@@ -4,23 +4,25 @@ using System.IO;
 using Microsoft.Win32;
 using Xunit;
 
+// The tests share the registry, the loopback servers and the folders they point at.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lorronex.Vs.Php.Tests
 {
     public class LauncherTests
     {
-        // Runs the launcher as its users do, under Mono, and returns what the stand-in browser
-        // script recorded as its arguments.
-        static string Launch(string url, string browserCommand, string record)
+        // Runs the launcher as its users do, under Mono, with a stand-in browser script that
+        // records its arguments, and returns what it recorded.
+        static string Launch(string dir, string url, string browserCommand)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lorronex.Vs.Php.BrowserLauncher.exe");
             string args = "\"" + exe + "\" " + url + (browserCommand == null ? "" : " \"" + browserCommand + "\"");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", args) { UseShellExecute = false };
-            using (Process p = Process.Start(psi))
+            using (Process p = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false }))
             {
                 Assert.True(p.WaitForExit(60000));
                 Assert.Equal(0, p.ExitCode);
             }
-            return File.ReadAllText(record).Trim();
+            return File.ReadAllText(Path.Combine(dir, "url.txt")).Trim();
         }
 
         static string WriteBrowser(string dir)
@@ -34,32 +36,20 @@ namespace Lorronex.Vs.Php.Tests
         [Fact]
         public void SecondArgumentCommandGetsTheUrlInPlaceOfPercentOne()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string dir = TestFolders.Create();
             string script = WriteBrowser(dir);
 
-            string got = Launch("http://127.0.0.1/a.php", script + " -new %1 -last", Path.Combine(dir, "url.txt"));
-
-            Assert.Equal("-new http://127.0.0.1/a.php -last", got);
+            Assert.Equal("-new http://127.0.0.1/a.php -last", Launch(dir, "http://127.0.0.1/a.php", script + " -new %1 -last"));
         }
 
         [Fact]
         public void RegistryCommandWithoutPercentOneGetsTheUrlAppended()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string dir = TestFolders.Create();
             string script = WriteBrowser(dir);
-            RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command");
-            object old = key.GetValue("");
-            key.SetValue("", "\"" + script + "\" -nohome");
-            key.Flush();
-            try
+            using (new RegistryValue(Registry.ClassesRoot, @"http\shell\open\command", "", "\"" + script + "\" -nohome"))
             {
-                string got = Launch("http://127.0.0.1/b.php", null, Path.Combine(dir, "url.txt"));
-                Assert.Equal("-nohome http://127.0.0.1/b.php", got);
-            }
-            finally
-            {
-                if (old == null) key.DeleteValue(""); else key.SetValue("", old);
-                key.Close();
+                Assert.Equal("-nohome http://127.0.0.1/b.php", Launch(dir, "http://127.0.0.1/b.php", null));
             }
         }
     }
