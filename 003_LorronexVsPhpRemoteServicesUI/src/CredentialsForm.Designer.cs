@@ -108,7 +108,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
             resources.ApplyResources(this.pictureBox1, "pictureBox1");
             this.pictureBox1.BackgroundImage = null;
             this.pictureBox1.Font = null;
-            this.pictureBox1.Image = global::Lorronex.Vs.Php.RemoteServices.UI.Properties.Resources.network;
+            this.pictureBox1.Image = global::Lorronex.Vs.Php.RemoteServices.Properties.Resources.network;
             this.pictureBox1.ImageLocation = null;
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.TabStop = false;

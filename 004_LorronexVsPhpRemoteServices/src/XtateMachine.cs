@@ -521,13 +521,15 @@ namespace Lorronex.Vs.Php.RemoteServices
 
 				if(dirCache != null)
 				{
-					if(dirCache.ContainsKey(remoteFolder))
+					// DirectoryExists keys the cache by the folder with its trailing slash
+					string cacheKey = remoteFolder[remoteFolder.Length-1] == GetSlash() ? remoteFolder : remoteFolder + GetSlash();
+					if(dirCache.ContainsKey(cacheKey))
 					{
 						//override
-						dirCache[remoteFolder] = true;
+						dirCache[cacheKey] = true;
 					}
 					else
-						dirCache.Add(remoteFolder, true);
+						dirCache.Add(cacheKey, true);
 				}
 			}
 			catch(System.Net.Sockets.SocketException socketException)
@@ -869,7 +871,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 
 		public void DeployCancel()
 		{
-			throw new System.Exception(Properties.Resources.DeployCancel);
+			throw new System.Exception(Properties.Resources.DeployCancelledByUser);
 		}
 		#endregion
 	}

@@ -1,4 +1,4 @@
-namespace Lorronex.Vs.Php.RemoteServices.UI.Properties {
+namespace Lorronex.Vs.Php.RemoteServices.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Lorronex.Vs.Php.RemoteServices.UI.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Lorronex.Vs.Php.RemoteServices.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -263,6 +263,15 @@ namespace Lorronex.Vs.Php.RemoteServices.UI.Properties {
         internal static string TimeDiffMessage {
             get {
                 return ResourceManager.GetString("TimeDiffMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Authentication cancelled by user.
+        /// </summary>
+        internal static string UserCancelAuthentication {
+            get {
+                return ResourceManager.GetString("UserCancelAuthentication", resourceCulture);
             }
         }
     }
