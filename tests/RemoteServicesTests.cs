@@ -295,30 +295,45 @@ namespace Lorronex.Vs.Php.Tests
         }
 
         [Fact]
-        public void CancellingTheDownloadDialogDeletesTheTargetFolder()
+        public void ASecondDownloadOnTheSameServerGetsItsFilesToo()
+        {
+            var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
+            Servers.Write(Path.Combine(folder.Value, "lib", "a.php"), "a");
+            Servers.Write(Path.Combine(folder.Value, "lib", "mail", "m.php"), "m");
+            string project = TestFolders.Create();
+            RemoteServer server = Servers.Connect(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP, folder.Key, project);
+
+            server.DownloadLibrary(folder.Key + "/lib", project);
+            string target = Path.Combine(project, "mailcopy");
+
+            Assert.True(server.DownloadDirectory(folder.Key + "/lib/mail", target));
+            Assert.Equal("m", File.ReadAllText(Path.Combine(target, "m.php")));
+            server.Close();
+        }
+
+        [Fact]
+        public void CancellingTheDownloadDialogDeletesTheTargetFolderAndTheNextDownloadStillWorks()
         {
             var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
             Servers.Write(Path.Combine(folder.Value, "lib", "a.php"), "a");
             string target = Path.Combine(TestFolders.Create(), "lib");
             RemoteServer server = Servers.Connect(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP, folder.Key, TestFolders.Create());
 
-            // The first file's download waits until Cancel has been pressed on the dialog's UI thread.
-            ManualResetEvent pressed = new ManualResetEvent(false);
-            server.Connection.Downloading += (sender, e) =>
+            // The first file's Downloading event comes on the dialog's UI thread, where Cancel is pressed.
+            FTPFileTransferEventHandler pressCancel = null;
+            pressCancel = (sender, e) =>
             {
+                server.Connection.Downloading -= pressCancel;
                 DownloadFolderDialog dialog = Application.OpenForms.OfType<DownloadFolderDialog>().First();
-                dialog.BeginInvoke((MethodInvoker)(() =>
-                {
-                    FormDriver<DownloadFolderDialog>.Field<Button>(dialog, "cancelButton").PerformClick();
-                    pressed.Set();
-                }));
-                pressed.WaitOne(10000);
+                FormDriver<DownloadFolderDialog>.Field<Button>(dialog, "cancelButton").PerformClick();
             };
+            server.Connection.Downloading += pressCancel;
 
             Assert.False(server.DownloadDirectory(folder.Key + "/lib", target));
-
-            Assert.True(pressed.WaitOne(0));
             Assert.False(Directory.Exists(target));
+
+            Assert.True(server.DownloadDirectory(folder.Key + "/lib", target));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.php")));
             server.Close();
         }
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using EnterpriseDT.Net.Ftp.Ssh;
 using EnterpriseDT.Net.Ssh;
@@ -434,17 +435,19 @@ namespace EnterpriseDT.Net.Ftp
         /// Downloads the files of remoteDirectory that filter accepts into localDirectory, and those
         /// of its subfolders too when recursive, raising Downloading, BytesTransferred and
         /// Downloaded for each. CancelTransfer, or a handler's Cancel, stops it after the current file.
+        /// With UseGuiThreadIfAvailable, the events are raised on the calling thread's message loop too.
         /// </summary>
         public IAsyncResult BeginDownloadMultiple(string localDirectory, string remoteDirectory, FileFilter filter,
             bool recursive, AsyncCallback callback, object state)
         {
             cancelTransfer = false;
             transferring = true;
+            SynchronizationContext gui = UseGuiThreadIfAvailable ? SynchronizationContext.Current : null;
             return Begin(() =>
             {
                 try
                 {
-                    DownloadTree(localDirectory, remoteDirectory, filter, recursive);
+                    DownloadTree(localDirectory, remoteDirectory, filter, recursive, gui);
                 }
                 finally
                 {
@@ -454,7 +457,8 @@ namespace EnterpriseDT.Net.Ftp
             }, callback, state);
         }
 
-        private void DownloadTree(string localDirectory, string remoteDirectory, FileFilter filter, bool recursive)
+        private void DownloadTree(string localDirectory, string remoteDirectory, FileFilter filter, bool recursive,
+            SynchronizationContext gui)
         {
             Directory.CreateDirectory(localDirectory);
             foreach (FTPFile file in GetFileInfos(remoteDirectory))
@@ -466,14 +470,14 @@ namespace EnterpriseDT.Net.Ftp
                 if (file.Dir)
                 {
                     if (recursive)
-                        DownloadTree(localPath, remotePath, filter, true);
+                        DownloadTree(localPath, remotePath, filter, true, gui);
                     continue;
                 }
                 if (filter != null && !filter(file))
                     continue;
 
                 FTPFileTransferEventArgs transfer = new FTPFileTransferEventArgs(localPath, remotePath);
-                Raise(Downloading, transfer);
+                Raise(Downloading, transfer, gui, true);
                 if (transfer.Cancel)
                 {
                     cancelTransfer = true;
@@ -481,15 +485,12 @@ namespace EnterpriseDT.Net.Ftp
                 }
                 Call<object>(() =>
                 {
-                    DownloadFile(localPath, remotePath, count =>
-                    {
-                        BytesTransferredHandler handler = BytesTransferred;
-                        if (EventsEnabled && handler != null)
-                            handler(this, new BytesTransferredEventArgs(count));
-                    });
+                    // Posted, not sent: the connection stays locked while the file transfers.
+                    DownloadFile(localPath, remotePath,
+                        count => Raise(BytesTransferred, new BytesTransferredEventArgs(count), gui, false));
                     return null;
                 });
-                Raise(Downloaded, transfer);
+                Raise(Downloaded, transfer, gui, true);
                 if (transfer.Cancel)
                 {
                     cancelTransfer = true;
@@ -498,10 +499,34 @@ namespace EnterpriseDT.Net.Ftp
             }
         }
 
-        private void Raise(FTPFileTransferEventHandler handler, FTPFileTransferEventArgs e)
+        /// <summary>
+        /// Calls each handler in turn, on gui's thread when given: waiting for them when wait, else
+        /// queued. A handler's error goes to the trace and stops neither the others nor the transfer.
+        /// </summary>
+        private void Raise(Delegate handlers, EventArgs e, SynchronizationContext gui, bool wait)
         {
-            if (EventsEnabled && handler != null)
-                handler(this, e);
+            if (!EventsEnabled || handlers == null)
+                return;
+            SendOrPostCallback raise = ignored =>
+            {
+                foreach (Delegate handler in handlers.GetInvocationList())
+                {
+                    try
+                    {
+                        handler.DynamicInvoke(this, e);
+                    }
+                    catch (TargetInvocationException error)
+                    {
+                        Trace.WriteLine("Transfer event handler failed: " + error.InnerException);
+                    }
+                }
+            };
+            if (gui == null)
+                raise(null);
+            else if (wait)
+                gui.Send(raise, null);
+            else
+                gui.Post(raise, null);
         }
 
         /// <summary>
