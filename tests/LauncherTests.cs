@@ -43,6 +43,15 @@ namespace Lorronex.Vs.Php.Tests
         }
 
         [Fact]
+        public void SecondArgumentPathWithSpacesNamesTheBrowserWhole()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(TestFolders.Create(), "my browser")).FullName;
+            string script = WriteBrowser(dir);
+
+            Assert.Equal("http://127.0.0.1/c.php", Launch(dir, "http://127.0.0.1/c.php", script));
+        }
+
+        [Fact]
         public void RegistryCommandWithoutPercentOneGetsTheUrlAppended()
         {
             string dir = TestFolders.Create();

@@ -69,7 +69,7 @@ namespace Lorronex.Vs.Php.Tests
 
     /// <summary>
     /// Acts on a dialog from the UI thread's message loop while the code under test shows it: once
-    /// a T is open, act runs on it. Dispose rethrows what act threw.
+    /// a T (that which accepts) is open, act runs on it. Dispose rethrows what act threw.
     /// </summary>
     sealed class FormDriver<T> : IDisposable where T : Form
     {
@@ -78,11 +78,11 @@ namespace Lorronex.Vs.Php.Tests
         Exception error;
         bool acted;
 
-        public FormDriver(Action<T> act)
+        public FormDriver(Action<T> act, Func<T, bool> which = null)
         {
             timer.Tick += (sender, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f)));
                 if (form == null)
                 {
                     if (DateTime.Now - start > TimeSpan.FromSeconds(30))
@@ -247,7 +247,7 @@ namespace Lorronex.Vs.Php.Tests
         }
 
         [Fact]
-        public void SelectRemoteFileReturnsThePickedFileAndGetLibraryReferenceThePickedFolder()
+        public void SelectRemoteFileReturnsThePickedOrTypedFileAndGetLibraryReferenceThePickedOrTypedFolder()
         {
             var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
             Servers.Write(Path.Combine(folder.Value, "index.php"), "i");
@@ -274,6 +274,24 @@ namespace Lorronex.Vs.Php.Tests
 
             using (new FormDriver<RemoteFileOpenDialog>(dialog => FormDriver<RemoteFileOpenDialog>.Field<Button>(dialog, "cancelButton").PerformClick()))
                 Assert.Null(server.SelectRemoteFile(folder.Key));
+
+            // A name typed without picking an entry is taken from the starting directory.
+            using (new FormDriver<RemoteFileOpenDialog>(dialog =>
+            {
+                FormDriver<RemoteFileOpenDialog>.Field<TextBox>(dialog, "fileNameTextBox").Text = "index.php";
+                Assert.Equal(folder.Key + "/index.php", dialog.FileName);
+                FormDriver<RemoteFileOpenDialog>.Field<Button>(dialog, "okButton").PerformClick();
+            }))
+                file = server.SelectRemoteFile(folder.Key);
+            Assert.Equal(folder.Key + "/index.php", file);
+            using (new FormDriver<RemoteFileOpenDialog>(dialog =>
+            {
+                FormDriver<RemoteFileOpenDialog>.Field<TextBox>(dialog, "fileNameTextBox").Text = "lib";
+                Assert.Equal(folder.Key + "/lib", dialog.Directory);
+                FormDriver<RemoteFileOpenDialog>.Field<Button>(dialog, "okButton").PerformClick();
+            }))
+                library = server.GetLibraryReference();
+            Assert.Equal(folder.Key + "/lib", library);
             server.Close();
         }
 
@@ -312,7 +330,7 @@ namespace Lorronex.Vs.Php.Tests
         }
 
         [Fact]
-        public void CancellingTheDownloadDialogDeletesTheTargetFolderAndTheNextDownloadStillWorks()
+        public void CancellingTheDownloadDialogDeletesOnlyATargetFolderItMadeAndTheNextDownloadStillWorks()
         {
             var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
             Servers.Write(Path.Combine(folder.Value, "lib", "a.php"), "a");
@@ -334,6 +352,72 @@ namespace Lorronex.Vs.Php.Tests
 
             Assert.True(server.DownloadDirectory(folder.Key + "/lib", target));
             Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.php")));
+
+            // A folder that was there keeps what it held: the user's own files, and a library
+            // downloaded before.
+            string project = TestFolders.Create();
+            Servers.Write(Path.Combine(project, "notes.txt"), "mine");
+            string library = server.DownloadLibrary(folder.Key + "/lib", project);
+            server.Connection.Downloading += pressCancel;
+            Assert.False(server.DownloadDirectory(folder.Key + "/lib", project));
+            server.Connection.Downloading += pressCancel;
+            Assert.Null(server.DownloadLibrary(folder.Key + "/lib", project));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(project, "notes.txt")));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(library, "a.php")));
+            server.Close();
+        }
+
+        [Fact]
+        public void AFailedDownloadIsShownAndNotReportedAsDone()
+        {
+            var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
+            Servers.Write(Path.Combine(folder.Value, "lib", "sub", "a.php"), "a");
+            string target = TestFolders.Create();
+            // A file where the download needs a folder makes writing locally fail.
+            Servers.Write(Path.Combine(target, "sub"), "mine");
+            RemoteServer server = Servers.Connect(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP, folder.Key, TestFolders.Create());
+
+            using (new FormDriver<Form>(box => box.Close(), form => form.GetType().Name == "MessageBoxForm"))
+                Assert.False(server.DownloadDirectory(folder.Key + "/lib", target));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(target, "sub")));
+            server.Close();
+        }
+
+        [Fact]
+        public void FilesThatGrewAfterTheScanFillTheProgressBarToTheEnd()
+        {
+            var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
+            string remoteFile = Path.Combine(folder.Value, "lib", "a.php");
+            Servers.Write(remoteFile, "a");
+            RemoteServer server = Servers.Connect(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP, folder.Key, TestFolders.Create());
+            int shown = -1;
+
+            // The file grows once the scan has counted it; the bar is read after the dialog's own handler.
+            FTPFileTransferEventHandler grow = null;
+            grow = (sender, e) =>
+            {
+                server.Connection.Downloading -= grow;
+                File.AppendAllText(remoteFile, new string('x', 100000));
+                DownloadFolderDialog dialog = Application.OpenForms.OfType<DownloadFolderDialog>().First();
+                ProgressBar bar = FormDriver<DownloadFolderDialog>.Field<ProgressBar>(dialog, "downloadProgress");
+                server.Connection.BytesTransferred += (s, b) => shown = bar.Value;
+            };
+            server.Connection.Downloading += grow;
+
+            Assert.True(server.DownloadDirectory(folder.Key + "/lib", Path.Combine(TestFolders.Create(), "lib")));
+            Assert.Equal(100, shown);
+            server.Close();
+        }
+
+        [Fact]
+        public void FileTimesAreFoundForRelativePathsWithBackslashes()
+        {
+            var folder = Servers.NewFolder(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP);
+            DateTime time = DateTime.Now.AddDays(-2);
+            Servers.Write(Path.Combine(folder.Value, "inc", "a.php"), "a", time);
+            RemoteServer server = Servers.Connect(VSPhpRemoteProtocol.PRP_PROTOCOL_FTP, folder.Key, TestFolders.Create());
+
+            Assert.InRange(server.FileModifiedTime("inc\\a.php", false), time.AddMinutes(-2), time.AddMinutes(2));
             server.Close();
         }
 

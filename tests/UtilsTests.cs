@@ -41,10 +41,12 @@ namespace Lorronex.Vs.Php.Tests
         }
 
         [Fact]
-        public void FirefoxAndInternetExplorerCommandsAreReadFromTheirClasses()
+        public void FirefoxAndInternetExplorerCommandsAreReadFromTheirClassesOrNullWithoutThem()
         {
             Registry.ClassesRoot.DeleteSubKeyTree("FirefoxURL", false);
+            Registry.ClassesRoot.DeleteSubKeyTree(@"Applications\iexplore.exe", false);
             Assert.False(new BrowserTools().IsFirefoxInstalled());
+            Assert.Null(new BrowserTools().GetInternetExplorerExe());
 
             using (new RegistryValue(Registry.ClassesRoot, @"FirefoxURL\shell\open\command", "", "\"/opt/firefox/firefox.exe\" \"%1\""))
             using (new RegistryValue(Registry.ClassesRoot, @"Applications\iexplore.exe\shell\open\command", "", "\"/opt/ie/iexplore.exe\" -nohome"))

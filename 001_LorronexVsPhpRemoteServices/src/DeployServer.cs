@@ -158,11 +158,9 @@ namespace Lorronex.Vs.Php.RemoteServices
                 {
                     FileInfo localFile = new FileInfo(fileName);
 
-                    // Substring throws when fileName is shorter than LocalPath. The outer catch
-                    // then reports that exception and ends the whole deploy. The comparison is
-                    // case-sensitive, so a path that differs only in case is reported as outside
-                    // LocalPath.
-                    if (fileName.Substring(0, LocalPath.Length) != LocalPath)
+                    // The comparison is case-sensitive, so a path that differs only in case is
+                    // reported as outside LocalPath.
+                    if (!fileName.StartsWith(LocalPath, StringComparison.Ordinal))
                     {
                         string msg1 = string.Format(RemoteServices.Properties.Resources.FileNotInLocalDirectory, fileName, LocalPath);
                         if (!this.ProgressUpdate(msg1, 0))
@@ -297,7 +295,7 @@ namespace Lorronex.Vs.Php.RemoteServices
                 {
                     FileInfo localFile = new FileInfo(fileName);
 
-                    if (fileName.Substring(0, LocalPath.Length) != LocalPath)
+                    if (!fileName.StartsWith(LocalPath, StringComparison.Ordinal))
                     {
                         string msg1 = string.Format(RemoteServices.Properties.Resources.FileNotInLocalDirectory, fileName, LocalPath);
                         if (!this.ProgressUpdate(msg1, 0))
@@ -392,8 +390,10 @@ namespace Lorronex.Vs.Php.RemoteServices
             // The dirty flag is always reset to 0.
             Connection.LocalDirectory = localPath;
             Connection.ServerDirectory = RemotePath;
-            WebCopyDialog dialog = new UI.WebCopyDialog(Connection);
-            dialog.ShowDialog();
+            using (WebCopyDialog dialog = new UI.WebCopyDialog(Connection))
+            {
+                dialog.ShowDialog();
+            }
             dirty = 0;
         }
 

@@ -280,15 +280,21 @@ namespace Lorronex.Vs.Php.RemoteServices
                 {
                     // Download file to temp file to check if new file or existing file
                     FileInfo temp = new FileInfo(Path.GetTempFileName());
-                    exFTPConnection.DownloadFile(temp.FullName, remoteFile);
-                    // The download goes to a temp file first, and the local copy is rewritten only
-                    // if its content differs. An unchanged file therefore keeps its timestamp. If
-                    // the download throws, the temp file is left behind.
-                    if (!BasicServer.FilesEqual(temp.FullName, local.FullName))
+                    try
                     {
-                        temp.CopyTo(local.FullName, true);
+                        exFTPConnection.DownloadFile(temp.FullName, remoteFile);
+                        // The download goes to a temp file first, and the local copy is rewritten
+                        // only if its content differs. An unchanged file therefore keeps its
+                        // timestamp. The temp file is deleted even when the download throws.
+                        if (!BasicServer.FilesEqual(temp.FullName, local.FullName))
+                        {
+                            temp.CopyTo(local.FullName, true);
+                        }
                     }
-                    temp.Delete();
+                    finally
+                    {
+                        temp.Delete();
+                    }
                 }
             }
             catch (System.Net.Sockets.SocketException e)
@@ -323,12 +329,18 @@ namespace Lorronex.Vs.Php.RemoteServices
                 {
                     // Download file to temp file to check if new file or existing file
                     FileInfo temp = new FileInfo(Path.GetTempFileName());
-                    exFTPConnection.DownloadFile(temp.FullName, remoteFile);
-                    if (!BasicServer.FilesEqual(temp.FullName, localFile))
+                    try
                     {
-                        temp.CopyTo(localFile, true);
+                        exFTPConnection.DownloadFile(temp.FullName, remoteFile);
+                        if (!BasicServer.FilesEqual(temp.FullName, localFile))
+                        {
+                            temp.CopyTo(localFile, true);
+                        }
                     }
-                    temp.Delete();
+                    finally
+                    {
+                        temp.Delete();
+                    }
                 }
             }
             catch (System.Net.Sockets.SocketException e)
@@ -429,13 +441,15 @@ namespace Lorronex.Vs.Php.RemoteServices
                 remotePath = CleanPath(remotePath);
 
                 // The target folder is created before the dialog opens. If the user cancels, the
-                // folder is deleted recursively, including any files already downloaded into it.
+                // folder is deleted recursively, including any files already downloaded into it,
+                // unless it already held a library downloaded before.
                 string path = GetDownloadLibraryPath(remotePath, localPath);
                 DirectoryInfo local = new DirectoryInfo(path);
                 if (!local.Exists)
                 {
                     local.Create();
                 }
+                bool downloadedBefore = local.GetFileSystemInfos().Length > 0;
                 DownloadFolderDialog dfd = new DownloadFolderDialog(exFTPConnection, remotePath, path);
                 if (dfd.ShowDialog() == DialogResult.OK)
                 {
@@ -443,7 +457,10 @@ namespace Lorronex.Vs.Php.RemoteServices
                 }
                 else
                 {
-                    local.Delete(true);
+                    if (!downloadedBefore)
+                    {
+                        local.Delete(true);
+                    }
                     return null;
                 }
             }
@@ -469,7 +486,8 @@ namespace Lorronex.Vs.Php.RemoteServices
                 CheckConnection();
                 
                 DirectoryInfo local = new DirectoryInfo(localPath);
-                if (!local.Exists)
+                bool created = !local.Exists;
+                if (created)
                 {
                     local.Create();
                 }
@@ -482,9 +500,12 @@ namespace Lorronex.Vs.Php.RemoteServices
                 }
                 else
                 {
-                    // Cancelling deletes localPath recursively, even when the folder already
-                    // existed with other content.
-                    local.Delete(true);
+                    // Cancelling deletes localPath recursively when this call created it; a folder
+                    // that already existed keeps its content.
+                    if (created)
+                    {
+                        local.Delete(true);
+                    }
                     return false;
                 }
             }

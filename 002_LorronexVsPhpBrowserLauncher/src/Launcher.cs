@@ -30,8 +30,8 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 				}
 				else
 				{
-					RegistryKey urlHandlerKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command");
-					browserExe = (string) urlHandlerKey.GetValue(null);
+					using(RegistryKey urlHandlerKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command"))
+						browserExe = (string) urlHandlerKey.GetValue(null);
 				}
 				
 				int endquote;
@@ -49,8 +49,9 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 				}
 				else
 				{
+					// A path with spaces whose quotes the shell has removed names the browser whole.
 					int space = browserExe.IndexOf(' ');
-					if(space > -1)
+					if(space > -1 && !System.IO.File.Exists(browserExe))
 					{
 						startInfo = browserExe.Substring(space+1);
 						browserExe = browserExe.Substring(0, space);
@@ -78,6 +79,7 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 				// some browsers (Mozilla) don't keep the entire session within the started process
 				// we must wait for the other browser processes
 				TimeSpan runTime = launchedProc.ExitTime.Subtract(startTime);
+				launchedProc.Close();
 				// A launcher that exits within 10 seconds is taken to have handed the session to
 				// an already running instance, so we wait on that instance by name instead.
 				if(runTime.TotalSeconds < 10)
@@ -86,7 +88,9 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 					int slash = browserExe.LastIndexOf('\\');
 					int dot = browserExe.LastIndexOf('.');
 					// Process names exclude folder and extension, e.g. C:\b\firefox.exe gives
-					// "firefox"; this assumes the path has a dot after its last backslash.
+					// "firefox"; a name without an extension is kept whole.
+					if(dot <= slash)
+						dot = browserExe.Length;
 					string proc = browserExe.Substring(slash+1, dot - slash - 1);
 					Process[] procs = Process.GetProcessesByName(proc);
 					if(procs.Length == 0)
@@ -97,6 +101,8 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 					// Only the first matching process is waited on; other instances with the same
 					// name are not.
 					procs[0].WaitForExit();
+					foreach(Process p in procs)
+						p.Close();
 				}
 
 			}

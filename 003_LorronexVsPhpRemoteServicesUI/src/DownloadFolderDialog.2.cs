@@ -61,11 +61,12 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             currentBytes += (e.ByteCount - currentFileBytes);
             currentFileBytes = e.ByteCount;
             // When totalBytes is 0, the division gives NaN or infinity and the cast can come out
-            // negative. The check below keeps a negative value off the progress bar.
+            // negative. The check below keeps a negative value off the progress bar, and more
+            // bytes than the scan counted (files that grew) show as 100.
             int percent = (int)(((double)currentBytes / (double)totalBytes) * 100);
             if (percent >= 0)
             {
-                progressValue = percent;
+                progressValue = Math.Min(percent, 100);
             }
             UpdateProgress();
         }
@@ -133,8 +134,17 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 
             if (res.IsCompleted)
             {
-                //Close the dialog
-                this.DialogResult = DialogResult.OK;
+                //Close the dialog; a failed download is shown, and the dialog closes without OK
+                try
+                {
+                    exFTPConnection.EndDownloadMultiple(res);
+                    this.DialogResult = DialogResult.OK;
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "VS.Php", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    this.DialogResult = DialogResult.Abort;
+                }
                 Close();
             }
         }
@@ -218,11 +228,9 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
                 }
                 UpdateProgress();
                 AsyncCallback buildCallback = new AsyncCallback(BuildListCallback);
+                // BuildListCallback goes on with the scan, and starts the download once the queue
+                // is empty, even when the listing completes at once.
                 IAsyncResult buildAsyncResult = this.exFTPConnection.BeginGetFileInfos(folder, buildCallback, folder);
-                if (buildAsyncResult.IsCompleted)
-                {
-                    DownloadFiles();
-                }
             }
             else
             {

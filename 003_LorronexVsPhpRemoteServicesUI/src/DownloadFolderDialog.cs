@@ -57,11 +57,11 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 			this.currentBytes+=(e.ByteCount-this.currentFileBytes);
 			this.currentFileBytes=e.ByteCount;
 			// Percentage of the whole tree. A negative result is ignored and the previous value
-			// stays.
+			// stays; more bytes than the scan counted (files that grew) show as 100.
 			int newValue = (int)(((double)this.currentBytes/ (double)this.totalBytes) * 100.0);
 			if (newValue >= 0) 
 			{
-				this.progressValue = newValue;
+				this.progressValue = Math.Min(newValue, 100);
 			}
 			this.UpdateProgress();
 		}
@@ -123,7 +123,17 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 			}
 			if (res.IsCompleted==true)
 			{
-                this.DialogResult = DialogResult.OK;
+				// A failed download is shown, and the dialog closes without OK.
+				try
+				{
+					this.exFTPConnection.EndDownloadMultiple(res);
+					this.DialogResult = DialogResult.OK;
+				}
+				catch(Exception ex)
+				{
+					MessageBox.Show(ex.Message, "VS.Php", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					this.DialogResult = DialogResult.Abort;
+				}
 				Close();
 			}
 		}
@@ -205,13 +215,9 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 				
 				AsyncCallback callback = new AsyncCallback(BuildListCallback);
 				// The path travels as the async state so BuildListCallback knows which folder the
-				// listing belongs to.
+				// listing belongs to. The callback goes on with the scan, and starts the download
+				// once the queue is empty, even when the listing completes at once.
 				IAsyncResult res = this.exFTPConnection.BeginGetFileInfos(pathToGetFileListOf, callback, pathToGetFileListOf);
-				if (res.IsCompleted==true)
-				{
-					DownloadFiles();
-				}
-				
 			}
 			else
 			{

@@ -270,6 +270,8 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 
 			old_directory = exFTPConnection.ServerDirectory; 
 			exFTPConnection.ServerDirectory = directory;
+			// A name typed before any entry is picked is taken from this directory.
+			this.directory = exFTPConnection.ServerDirectory;
 
 			InitializeComponent();
 
@@ -403,13 +405,23 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 			Close();
 		}
 
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			// The caller's connection goes back to the directory it had before the dialog.
+			exFTPConnection.ServerDirectory = old_directory;
+			base.OnFormClosed(e);
+		}
+
 		/// <summary>
 		/// Typed text replaces fileName but leaves directory as last selected, so OK checks that
-		/// name in that directory.
+		/// name in that directory. In directory-only mode the text names a folder of the current
+		/// directory.
 		/// </summary>
 		private void fileNameTextBox_TextChanged(object sender, System.EventArgs e)
 		{
 			fileName = fileNameTextBox.Text;
+			if(selectDir == true && selectFile == false && fileName.Length > 0)
+				directory = exFTPConnection.ServerDirectory + server.GetSlash() + fileName;
 			okButton.Enabled = (fileNameTextBox.Text != null && fileNameTextBox.Text.Length > 0);
 		}
 	}

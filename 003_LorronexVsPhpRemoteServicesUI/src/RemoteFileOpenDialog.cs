@@ -36,6 +36,8 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             // Switching before the file list is bound makes the list open in the requested
             // directory. The previous directory is kept in old_directory.
             this.exFTPConnection.ServerDirectory = directory; //switch to this directory
+            // A name typed before any entry is picked is taken from this directory.
+            this.directory = this.exFTPConnection.ServerDirectory;
             
             //set title
             InitializeComponent();
@@ -188,11 +190,23 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             Close();
         }
 
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            // The caller's connection goes back to the directory it had before the dialog.
+            this.exFTPConnection.ServerDirectory = old_directory;
+            base.OnFormClosed(e);
+        }
+
         private void fileNameTextBox_TextChanged(object sender, EventArgs e)
         {
-            // Typed text overrides the name taken from the list, and FileName uses it. OK is
-            // enabled only while the box is non-empty.
+            // Typed text overrides the name taken from the list, and FileName uses it; in
+            // directory-only mode it names a folder of the current directory. OK is enabled only
+            // while the box is non-empty.
             this.fileName = fileNameTextBox.Text;
+            if (selectDir && !selectFile && fileName.Length > 0)
+            {
+                directory = exFTPConnection.ServerDirectory + server.GetSlash() + fileName;
+            }
             if
             (
                 fileNameTextBox.Text != null

@@ -206,6 +206,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		public void Reinitialize()
 		{
 			Trace.WriteLine("BasicServer::Reinitialize");
+			Close();
 			this.exFTPConnection = null;
 
 			Initialize(this.protocol, this.server, this.port, this.internalUsername, this.internalPassword, this.directory, this.options, this.localPath);
@@ -431,6 +432,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 				remoteFile = remoteFile + GetSlash();
 			}
 			//Connection ServerDirectory
+			CheckConnection();
 			string connectionDirectory = this.exFTPConnection.ServerDirectory;
 			//Fix directory remoteFile ending
 			if( connectionDirectory[connectionDirectory.Length-1] != GetSlash())
@@ -458,7 +460,6 @@ namespace Lorronex.Vs.Php.RemoteServices
 
 			try
 			{
-				CheckConnection();
 				bool exists = exFTPConnection.DirectoryExists(absolutePath);
 				if(dirCache != null)
 					dirCache.Add(absolutePath, exists);
@@ -587,6 +588,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 			{
 				if( exFTPConnection != null ) 
 				{
+					Close();
 					exFTPConnection = null;
 				}
 				Reinitialize();
@@ -650,7 +652,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 					{
 						throw socketException;
 					}
-					catch(System.Exception)
+					catch(System.Exception e) when (e.Message != Properties.Resources.DeployCancelledByUser)
 					{
 						// fail - report
 						exFTPConnection.UserName = null;
@@ -699,7 +701,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		{
 			Trace.WriteLine("BasicServer::GetFileDirectory");
 			int slashPos = file.IndexOf('\\');
-			if( slashPos == -1 )
+			if( slashPos != -1 )
 				file = file.Replace('\\', '/');
 			slashPos = file.LastIndexOf('/');
 			if( slashPos == -1 ) return "";
@@ -711,7 +713,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		{
 			Trace.WriteLine("BasicServer::GetParentDirectory");
 			int slashPos = file.IndexOf('\\');
-			if( slashPos == -1 )
+			if( slashPos != -1 )
 				file = file.Replace('\\', '/');
 			if( file[file.Length-1] == '/' )
 				file = file.Substring(0, file.Length - 1);
@@ -722,7 +724,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		{
 			Trace.WriteLine("BasicServer::GetFileName");
 			int slashPos = file.IndexOf('\\');
-			if( slashPos == -1 )
+			if( slashPos != -1 )
 				file = file.Replace('\\', '/');
 			slashPos = file.LastIndexOf('/');
 			if( slashPos == -1 ) return file;
@@ -734,7 +736,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		{	
 			Trace.WriteLine("BasicServer::GetDirectoryName");
 			int slashPos = file.IndexOf('\\');
-			if( slashPos == -1 )
+			if( slashPos != -1 )
 				file = file.Replace('\\', '/');
 			if( file[file.Length-1] == '/' )
 				file = file.Substring(0, file.Length - 1);
@@ -758,15 +760,15 @@ namespace Lorronex.Vs.Php.RemoteServices
 		{
 			Trace.WriteLine("BasicServer::FilesEqual");
 
-			System.IO.Stream fs1 = System.IO.File.OpenRead(file1); 
-			System.IO.Stream fs2 = System.IO.File.OpenRead(file2); 
-
-			System.Security.Cryptography.MD5CryptoServiceProvider md5prov =
-				new System.Security.Cryptography.MD5CryptoServiceProvider();					
-			byte[] hash1 = md5prov.ComputeHash(fs1);
-			byte[] hash2 = md5prov.ComputeHash(fs2);						
-			fs1.Close();
-			fs2.Close();
+			byte[] hash1, hash2;
+			using (System.IO.Stream fs1 = System.IO.File.OpenRead(file1))
+			using (System.IO.Stream fs2 = System.IO.File.OpenRead(file2))
+			{
+				System.Security.Cryptography.MD5CryptoServiceProvider md5prov =
+					new System.Security.Cryptography.MD5CryptoServiceProvider();					
+				hash1 = md5prov.ComputeHash(fs1);
+				hash2 = md5prov.ComputeHash(fs2);						
+			}
 
 			string strhash1 = System.BitConverter.ToString(hash1);
 			string strhash2 = System.BitConverter.ToString(hash2);

@@ -34,6 +34,11 @@ namespace Lorronex.Vs.Php.Utils
                 // it when it gets a chance) so we also use the less desirable
                 // Classes\http\shell\open\command as a fallback.
                 regKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command");
+                if (regKey == null)
+                {
+                    throw new Exception(
+                        "Can not determine default browser. Fail to find browser in registry.");
+                }
                 return regKey.GetValue("").ToString();
             }
 
@@ -79,11 +84,15 @@ namespace Lorronex.Vs.Php.Utils
         /// Returns full path of the Firefox executable. 
         /// </summary>
         /// <returns>
-        /// E.g: "Applications\firefox.exe" "%1"
+        /// E.g: "Applications\firefox.exe" "%1"; null when Firefox is not registered.
         /// </returns>
         public string GetFirefoxExe()
         {
             RegistryKey regKey = Registry.ClassesRoot.OpenSubKey("FirefoxURL\\shell\\open\\command");
+            if (regKey == null)
+            {
+                return null;
+            }
 
             // Like the other getters, this returns the raw command string, quotes and "%1"
             // included.
@@ -94,12 +103,17 @@ namespace Lorronex.Vs.Php.Utils
         /// Returns full path of the Internet Explorer executable.
         /// </summary>
         /// <returns>
-        /// E.g: "Internet Explorer\iexplore.exe" -nohome
+        /// E.g: "Internet Explorer\iexplore.exe" -nohome; null when Internet Explorer is not
+        /// registered.
         /// </returns>
         public string GetInternetExplorerExe()
         {
             RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(
                 "Applications\\iexplore.exe\\shell\\open\\command");
+            if (regKey == null)
+            {
+                return null;
+            }
 
             // The value is read from the Applications registration of iexplore.exe, not from the
             // default browser choice.

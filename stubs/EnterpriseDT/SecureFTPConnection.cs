@@ -457,6 +457,14 @@ namespace EnterpriseDT.Net.Ftp
             }, callback, state);
         }
 
+        /// <summary>
+        /// Waits for a BeginDownloadMultiple to end; throws what stopped it.
+        /// </summary>
+        public void EndDownloadMultiple(IAsyncResult result)
+        {
+            ((AsyncResult)result).End();
+        }
+
         private void DownloadTree(string localDirectory, string remoteDirectory, FileFilter filter, bool recursive,
             SynchronizationContext gui)
         {

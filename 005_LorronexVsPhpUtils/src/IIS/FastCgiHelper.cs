@@ -15,8 +15,8 @@ namespace Lorronex.Vs.Php.Utils.IIS
 
             // The template and the example use the same placeholder tokens, so any new token must
             // be replaced in both.
-            cmd = cmd.Replace("$$INSTALLDIR$$", installDir);
-            cmd = cmd.Replace("$$PROJECTDIR$$", projectDir);
+            cmd = cmd.Replace("$$INSTALLDIR$$", System.Security.SecurityElement.Escape(installDir));
+            cmd = cmd.Replace("$$PROJECTDIR$$", System.Security.SecurityElement.Escape(projectDir));
 
             FileInfo tmpInput = new FileInfo(System.IO.Path.GetTempFileName());
 
@@ -27,8 +27,8 @@ namespace Lorronex.Vs.Php.Utils.IIS
             fileStream.Close();
 
             // The .cmd suffix lets shell execution run the file through the command interpreter.
-            FileInfo tmpShell = new FileInfo(
-                System.IO.Path.GetTempFileName() + ".cmd");
+            string tmpName = System.IO.Path.GetTempFileName();
+            FileInfo tmpShell = new FileInfo(tmpName + ".cmd");
             fileStream = tmpShell.OpenWrite();
 
             // appcmd reads the configuration XML from standard input through the redirection. The
@@ -56,22 +56,27 @@ namespace Lorronex.Vs.Php.Utils.IIS
             // Just in case.
             p.StartInfo.CreateNoWindow = true;
 
-            p.Start();
-
             // The temp files are deleted only after the elevated process has exited, because it
-            // still reads them while running.
-            p.WaitForExit();
-
-            tmpShell.Delete();
-            tmpInput.Delete();
+            // still reads them while running, or when it could not be started.
+            try
+            {
+                p.Start();
+                p.WaitForExit();
+            }
+            finally
+            {
+                tmpShell.Delete();
+                tmpInput.Delete();
+                File.Delete(tmpName);
+            }
 
             // Any nonzero exit shows the example settings for the user to apply by hand.
             if (p.ExitCode != 0)
             {
                 string cmd2 = GetResource("Lorronex.Vs.Php.Utils.IIS.fastCgiExample.xml");
 
-                cmd2 = cmd2.Replace("$$INSTALLDIR$$", installDir);
-                cmd2 = cmd2.Replace("$$PROJECTDIR$$", projectDir);
+                cmd2 = cmd2.Replace("$$INSTALLDIR$$", System.Security.SecurityElement.Escape(installDir));
+                cmd2 = cmd2.Replace("$$PROJECTDIR$$", System.Security.SecurityElement.Escape(projectDir));
 
                 FastCGIRegistrationFormHelper helper =
                     new FastCGIRegistrationFormHelper(cmd2);

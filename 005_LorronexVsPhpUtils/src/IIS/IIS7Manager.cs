@@ -676,6 +676,7 @@ namespace Lorronex.Vs.Php.Utils.IIS
             StreamReader sr = new StreamReader(
                 installDir + "\\PHP 5.3\\web.config");
             string html = sr.ReadToEnd();
+            sr.Close();
 
             // insert the project name
             html = html.Replace("$$PROJECTNAME$$", projectname);
