@@ -230,7 +230,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
                 AsyncCallback buildCallback = new AsyncCallback(BuildListCallback);
                 // BuildListCallback goes on with the scan, and starts the download once the queue
                 // is empty, even when the listing completes at once.
-                IAsyncResult buildAsyncResult = this.exFTPConnection.BeginGetFileInfos(folder, buildCallback, folder);
+                this.exFTPConnection.BeginGetFileInfos(folder, buildCallback, folder);
             }
             else
             {

@@ -217,7 +217,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 				// The path travels as the async state so BuildListCallback knows which folder the
 				// listing belongs to. The callback goes on with the scan, and starts the download
 				// once the queue is empty, even when the listing completes at once.
-				IAsyncResult res = this.exFTPConnection.BeginGetFileInfos(pathToGetFileListOf, callback, pathToGetFileListOf);
+				this.exFTPConnection.BeginGetFileInfos(pathToGetFileListOf, callback, pathToGetFileListOf);
 			}
 			else
 			{
