@@ -34,14 +34,14 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
             this.localList = new EnterpriseDT.Net.Ftp.Forms.FTPLocalFileList();
             this.remoteList = new EnterpriseDT.Net.Ftp.Forms.FTPRemoteFileList();
-            this.W = new System.Windows.Forms.SplitContainer();
+            this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.syncView = new EnterpriseDT.Net.Ftp.Forms.FTPSynchronizeView();
             this.splitContainer2.Panel1.SuspendLayout();
             this.splitContainer2.Panel2.SuspendLayout();
             this.splitContainer2.SuspendLayout();
-            this.W.Panel1.SuspendLayout();
-            this.W.Panel2.SuspendLayout();
-            this.W.SuspendLayout();
+            this.splitContainer1.Panel1.SuspendLayout();
+            this.splitContainer1.Panel2.SuspendLayout();
+            this.splitContainer1.SuspendLayout();
             this.SuspendLayout();
             // 
             // splitContainer2
@@ -164,18 +164,18 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             this.remoteList.PromptOnDelete = true;
             this.remoteList.Sorting = System.Windows.Forms.SortOrder.None;
             // 
-            // W
+            // splitContainer1
             // 
-            resources.ApplyResources(this.W, "W");
-            this.W.Name = "W";
+            resources.ApplyResources(this.splitContainer1, "splitContainer1");
+            this.splitContainer1.Name = "splitContainer1";
             // 
-            // W.Panel1
+            // splitContainer1.Panel1
             // 
-            this.W.Panel1.Controls.Add(this.splitContainer2);
+            this.splitContainer1.Panel1.Controls.Add(this.splitContainer2);
             // 
-            // W.Panel2
+            // splitContainer1.Panel2
             // 
-            this.W.Panel2.Controls.Add(this.syncView);
+            this.splitContainer1.Panel2.Controls.Add(this.syncView);
             // 
             // syncView
             // 
@@ -256,15 +256,15 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.W);
+            this.Controls.Add(this.splitContainer1);
             this.MaximizeBox = false;
             this.Name = "WebCopyDialog";
             this.splitContainer2.Panel1.ResumeLayout(false);
             this.splitContainer2.Panel2.ResumeLayout(false);
             this.splitContainer2.ResumeLayout(false);
-            this.W.Panel1.ResumeLayout(false);
-            this.W.Panel2.ResumeLayout(false);
-            this.W.ResumeLayout(false);
+            this.splitContainer1.Panel1.ResumeLayout(false);
+            this.splitContainer1.Panel2.ResumeLayout(false);
+            this.splitContainer1.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
@@ -275,6 +275,6 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
         private FTPSynchronizeView syncView;
         private FTPRemoteFileList remoteList;
         private FTPLocalFileList localList;
-        private System.Windows.Forms.SplitContainer W;
+        private System.Windows.Forms.SplitContainer splitContainer1;
     }
 }

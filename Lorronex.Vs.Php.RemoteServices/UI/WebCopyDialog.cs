@@ -11,7 +11,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
     public class WebCopyDialog : Form {
         private IContainer components;
         private SplitContainer splitContainer2;
-        private SplitContainer W;
+        private SplitContainer splitContainer1;
         private EnterpriseDT.Net.Ftp.Forms.FTPSynchronizeView syncView;
         private EnterpriseDT.Net.Ftp.Forms.FTPRemoteFileList remoteList;
         private EnterpriseDT.Net.Ftp.Forms.FTPLocalFileList localList;
@@ -38,14 +38,14 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
             this.splitContainer2 = new SplitContainer();
             this.localList = new EnterpriseDT.Net.Ftp.Forms.FTPLocalFileList();
             this.remoteList = new EnterpriseDT.Net.Ftp.Forms.FTPRemoteFileList();
-            this.W = new SplitContainer();
+            this.splitContainer1 = new SplitContainer();
             this.syncView = new EnterpriseDT.Net.Ftp.Forms.FTPSynchronizeView();
             this.splitContainer2.Panel1.SuspendLayout();
             this.splitContainer2.Panel2.SuspendLayout();
             this.splitContainer2.SuspendLayout();
-            this.W.Panel1.SuspendLayout();
-            this.W.Panel2.SuspendLayout();
-            this.W.SuspendLayout();
+            this.splitContainer1.Panel1.SuspendLayout();
+            this.splitContainer1.Panel2.SuspendLayout();
+            this.splitContainer1.SuspendLayout();
             this.SuspendLayout();
             // 
             // splitContainer2
@@ -158,18 +158,18 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
             this.remoteList.PromptOnDelete = true;
             this.remoteList.Sorting = System.Windows.Forms.SortOrder.None;
             // 
-            // W
+            // splitContainer1
             // 
-            resources.ApplyResources(this.W, "W");
-            this.W.Name = "W";
+            resources.ApplyResources(this.splitContainer1, "splitContainer1");
+            this.splitContainer1.Name = "splitContainer1";
             // 
-            // W.Panel1
+            // splitContainer1.Panel1
             // 
-            this.W.Panel1.Controls.Add(this.splitContainer2);
+            this.splitContainer1.Panel1.Controls.Add(this.splitContainer2);
             // 
-            // W.Panel2
+            // splitContainer1.Panel2
             // 
-            this.W.Panel2.Controls.Add(this.syncView);
+            this.splitContainer1.Panel2.Controls.Add(this.syncView);
             // 
             // syncView
             // 
@@ -250,15 +250,15 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.W);
+            this.Controls.Add(this.splitContainer1);
             this.MaximizeBox = false;
             this.Name = "WebCopyDialog";
             this.splitContainer2.Panel1.ResumeLayout(false);
             this.splitContainer2.Panel2.ResumeLayout(false);
             this.splitContainer2.ResumeLayout(false);
-            this.W.Panel1.ResumeLayout(false);
-            this.W.Panel2.ResumeLayout(false);
-            this.W.ResumeLayout(false);
+            this.splitContainer1.Panel1.ResumeLayout(false);
+            this.splitContainer1.Panel2.ResumeLayout(false);
+            this.splitContainer1.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
