@@ -190,7 +190,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
             this.syncView.ColumnRemoteSize.Text = resources.GetString("syncView.ColumnRemoteSize.Text");
             this.syncView.ColumnRemoteSize.TextAlign = ((System.Windows.Forms.HorizontalAlignment)(resources.GetObject("syncView.ColumnRemoteSize.TextAlign")));
             this.syncView.ColumnRemoteSize.Width = ((int)(resources.GetObject("syncView.ColumnRemoteSize.Width")));
-            this.syncView.Direction = ((EnterpriseDT.Net.Ftp.TransferDirection)(2));
+            this.syncView.Direction = EnterpriseDT.Net.Ftp.TransferDirection.DOWNLOAD;
             this.syncView.DirectionButton.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("syncView.DirectionButton.Dock")));
             this.syncView.DirectionButton.ImageIndex = ((int)(resources.GetObject("syncView.DirectionButton.ImageIndex")));
             this.syncView.DirectionButton.ImeMode = ((System.Windows.Forms.ImeMode)(resources.GetObject("syncView.DirectionButton.ImeMode")));
