@@ -25,7 +25,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 		protected System.String												internalPassword;
 		protected bool														timeDifferenceCalculated;
 		protected bool														saveCredentials = true;
-		protected char														slash = (char)0;
+		protected char														slash = '\0';
 		#endregion 
 
 		public abstract System.Windows.Forms.DialogResult RequestCredentialsConnect(ref bool saveCredentials);
@@ -83,7 +83,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 								
 								string LogLevel = (string)HKLMroot.GetValue("DeployLevel");
 								if (LogLevel != null)
-									EnterpriseDT.Net.Ftp.FTPConnection.LogLevel = (EnterpriseDT.Util.Debug.LogLevel)System.Enum.Parse(typeof(EnterpriseDT.Util.Debug.LogLevel), (string)HKLMroot.GetValue("DeployLevel"), true);
+									EnterpriseDT.Net.Ftp.FTPConnection.LogLevel = (EnterpriseDT.Util.Debug.LogLevel)System.Enum.Parse(typeof(EnterpriseDT.Util.Debug.LogLevel), LogLevel, true);
 							}
 							else
 								EnterpriseDT.Net.Ftp.FTPConnection.LogToTrace = false;
@@ -159,7 +159,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 				this.internalPassword = exFTPConnection.Password;
 				this.localPath = localPath;
 				this.options = options;
-				this.slash = (char)0;
+				this.slash = '\0';
 				if( directory == null || directory.Length == 0 )
 				{
 					this.directory = exFTPConnection.ServerDirectory;
@@ -745,7 +745,7 @@ namespace Lorronex.Vs.Php.RemoteServices
 
 		public char GetSlash()
 		{
-			if( slash != (char)0 ) return slash;
+			if( slash != '\0' ) return slash;
 
 			int slashPos = directory.IndexOf('\\');
 			if( slashPos == -1 )

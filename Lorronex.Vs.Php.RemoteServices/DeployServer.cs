@@ -120,7 +120,7 @@ namespace Lorronex.Vs.Php.RemoteServices
         {
             Trace.WriteLine("DeployServer::Deploy");
             // Any nonzero value from the COM caller counts as true.
-            bool forceDeploy = force == 0 ? false : true;
+            bool forceDeploy = force != 0;
             // SMB targets are file-share paths that can be copied through System.IO. The FTP
             // family goes through the connection instead. Any other protocol does nothing.
             if (protocol == VSPhpRemoteProtocol.PRP_PROTOCOL_SMB)

@@ -630,8 +630,7 @@ namespace Lorronex.Vs.Php.RemoteServices
                 {
                     byte[] data = wc.DownloadData(url);
                     // Decodes the bytes with the WebClient's Encoding property.
-                    string retVal = wc.Encoding.GetString(data);
-                    return retVal;
+                    return wc.Encoding.GetString(data);
                 }
                 catch (WebException e)
                 {
@@ -667,7 +666,7 @@ namespace Lorronex.Vs.Php.RemoteServices
             }
             set
             {
-                saveCredentials = ((value == 1) ? true : false);
+                saveCredentials = value == 1;
             }
         }
         

@@ -36,11 +36,11 @@ namespace Lorronex.Vs.Php.RemoteServices.UI {
 			// Exact, case-sensitive match: only "FTP" and "HTTP Basic" show the
 			// unprotected-credentials warning; any other value, null included, hides it.
 			if (protocol == "FTP") {
-				informationBox1.Visible = (true);				
+				informationBox1.Visible = true;				
 			} else if (protocol == "HTTP Basic") {
-				informationBox1.Visible = (true);
+				informationBox1.Visible = true;
             } else {
-                informationBox1.Visible = (false);
+                informationBox1.Visible = false;
             } 
 		}
 

@@ -58,7 +58,7 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 			this.currentFileBytes=e.ByteCount;
 			// Percentage of the whole tree. A negative result is ignored and the previous value
 			// stays; more bytes than the scan counted (files that grew) show as 100.
-			int newValue = (int)(((double)this.currentBytes/ (double)this.totalBytes) * 100.0);
+			int newValue = (int)(((double)this.currentBytes/ this.totalBytes) * 100.0);
 			if (newValue >= 0) 
 			{
 				this.progressValue = Math.Min(newValue, 100);
@@ -273,9 +273,8 @@ namespace Lorronex.Vs.Php.RemoteServices.UI
 		//------------------------------------------------------------------
 		private void UpdateProgressMessage()
 		{
-			string message = this.progressMessage;
 			// Resource strings hold a literal backslash-n, which becomes a real line break here.
-			downloadLabel.Text =message.Replace(@"\n", System.Environment.NewLine);
+			downloadLabel.Text =this.progressMessage.Replace(@"\n", System.Environment.NewLine);
 		}
 		//--------------------------------------------------------------
 		private void UpdateProgressValue()

@@ -577,14 +577,14 @@ namespace Lorronex.Vs.Php.Utils.IIS
             // add the max request..then add our malarky
             ConfigurationElement environmentVariable =
                 environmentVariables.CreateElement("environmentVariable");
-            environmentVariable["name"] = ("PHP_FCGI_MAX_REQUESTS");
+            environmentVariable["name"] = "PHP_FCGI_MAX_REQUESTS";
             environmentVariable["value"] = "10000";
             environmentVariables.Add(environmentVariable);
 
             environmentVariable = environmentVariables.CreateElement("environmentVariable");
             // PHPRC is how FastCGI and GetFastCGIPHPRC find this entry later, by the last segment
             // of projectPath.
-            environmentVariable["name"] = ("PHPRC");
+            environmentVariable["name"] = "PHPRC";
             environmentVariable["value"] = projectPath;
             environmentVariables.Add(environmentVariable);
 
