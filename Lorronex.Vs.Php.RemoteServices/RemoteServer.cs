@@ -122,8 +122,8 @@ namespace Lorronex.Vs.Php.RemoteServices
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                // After a socket failure the connection is dropped. The next CheckConnection then
-                // presumably starts a fresh one instead of reusing a broken socket.
+                // After a socket failure the connection is dropped, so the next CheckConnection
+                // starts a fresh one instead of reusing a broken socket.
                 exFTPConnection = null;
                 throw e;
             }
@@ -358,9 +358,8 @@ namespace Lorronex.Vs.Php.RemoteServices
             void 
             DeleteDirectory(string remoteFolder)
         {
-            // The trace text names GetFileList. The false argument goes to
-            // BasicServer.DeleteDirectory, whose meaning is not shown here.
-            Trace.WriteLine("RemoteServer::GetFileList");
+            // false: remoteFolder is relative to the remote directory.
+            Trace.WriteLine("RemoteServer::DeleteDirectory");
             base.DeleteDirectory(remoteFolder, false);
         }
         
