@@ -17,7 +17,7 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 			try
 			{
 				//first, find our browser executable
-				string browserExe, startInfo = "";
+				string browserExe, arguments = "";
 				if(args.Length < 1)
 				{
 					return;	// not enough args
@@ -44,7 +44,7 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 					{
 						throw new Exception("Invalid command: " + browserExe);
 					}
-					startInfo = browserExe.Substring(endquote + 1);
+					arguments = browserExe.Substring(endquote + 1);
 					browserExe = browserExe.Substring(1, endquote - 1);
 				}
 				else
@@ -53,25 +53,25 @@ namespace Lorronex.Vs.Php.BrowserLauncher
 					int space = browserExe.IndexOf(' ');
 					if(space > -1 && !System.IO.File.Exists(browserExe))
 					{
-						startInfo = browserExe.Substring(space+1);
+						arguments = browserExe.Substring(space+1);
 						browserExe = browserExe.Substring(0, space);
 					}
 				}
 					
 				// with a '%1' in the passed in arguments, use the URL given, otherwise
 				// just append on the end.
-				if(startInfo.IndexOf("%1",0) >= 0)
+				if(arguments.IndexOf("%1",0) >= 0)
 				{
-					startInfo = startInfo.Replace("%1", args[0]);
+					arguments = arguments.Replace("%1", args[0]);
 				}
 				else
 				{
 					// Without a %1 placeholder the URL is appended after a space.
-					startInfo = startInfo + " " + args[0];
+					arguments = arguments + " " + args[0];
 				}
 				
 				Process launchedProc = new Process();
-				launchedProc.StartInfo = new ProcessStartInfo(browserExe, startInfo);
+				launchedProc.StartInfo = new ProcessStartInfo(browserExe, arguments);
 				DateTime startTime = DateTime.Now;
 				launchedProc.Start();
 				launchedProc.WaitForExit();
